@@ -1,4 +1,7 @@
+using System;
+using System.IO;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -6,9 +9,45 @@ namespace JavaScriptCompiler.Tests
 {
     public class MainFormTests
     {
+        private const string Source = "// adds two numbers\nfunction add(first, second)\n{\n    var total = first + second;\n    return total;\n}\n";
+
+        static MainFormTests()
+        {
+            // startCompile appends "compiler.jar" to the base directory, which ends with a
+            // separator in the program's own domain but not in the domain that the test runner
+            // makes under Mono; the test domain is given the program's form of the path.
+            string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            if (!baseDirectory.EndsWith(Path.DirectorySeparatorChar.ToString()))
+            {
+                AppDomainSetup setup = (AppDomainSetup)typeof(AppDomain).GetProperty("SetupInformationNoCopy", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(AppDomain.CurrentDomain);
+                setup.ApplicationBase = baseDirectory + Path.DirectorySeparatorChar;
+            }
+        }
+
         private static T GetField<T>(MainForm form, string name)
         {
             return (T)typeof(MainForm).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+        }
+
+        private static string WriteSource(string folder, string name)
+        {
+            string path = Path.Combine(folder, name);
+            File.WriteAllText(path, Source);
+            return path;
+        }
+
+        private static void ClickCompileAndWait(MainForm form)
+        {
+            GetField<Button>(form, "btn_compiler").PerformClick();
+            GetField<Thread>(form, "handleThrad").Join();
+        }
+
+        private static void AssertControlsEnabled(MainForm form)
+        {
+            Assert.True(GetField<Button>(form, "btn_open").Enabled);
+            Assert.True(GetField<Button>(form, "btn_compiler").Enabled);
+            Assert.True(GetField<Button>(form, "btn_clear").Enabled);
+            Assert.True(GetField<CheckedListBox>(form, "chklist_files").Enabled);
         }
 
         [Fact]
@@ -28,6 +67,69 @@ namespace JavaScriptCompiler.Tests
 
                 Assert.Empty(files.Items);
                 Assert.Equal(0, probar.Value);
+            }
+        }
+
+        [Fact]
+        public void CompileWritesOutputBesideEachCheckedFile()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "js compile " + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                using (MainForm form = new MainForm())
+                {
+                    form.Show();
+                    CheckedListBox files = GetField<CheckedListBox>(form, "chklist_files");
+                    files.Items.Add(WriteSource(folder, "a.js"), true);
+                    files.Items.Add(WriteSource(folder, "b.js"), false);
+                    files.Items.Add(WriteSource(folder, "c.js"), true);
+
+                    ClickCompileAndWait(form);
+
+                    foreach (string name in new[] { "a.js", "c.js" })
+                    {
+                        string output = File.ReadAllText(Path.Combine(folder, "output-" + name));
+                        Assert.Contains("function add(", output);
+                        Assert.DoesNotContain("total", output);
+                        Assert.DoesNotContain("//", output);
+                    }
+                    Assert.False(File.Exists(Path.Combine(folder, "output-b.js")));
+                    Assert.Equal(2, GetField<ProgressBar>(form, "probar").Value);
+                    AssertControlsEnabled(form);
+                }
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void CompileWithoutJavaLeavesNoOutputAndEnablesTheControls()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "js compile " + Guid.NewGuid().ToString("N"));
+            string emptyPath = Path.Combine(folder, "empty");
+            Directory.CreateDirectory(emptyPath);
+            string path = Environment.GetEnvironmentVariable("PATH");
+            try
+            {
+                using (MainForm form = new MainForm())
+                {
+                    form.Show();
+                    GetField<CheckedListBox>(form, "chklist_files").Items.Add(WriteSource(folder, "a.js"), true);
+                    Environment.SetEnvironmentVariable("PATH", emptyPath);
+
+                    ClickCompileAndWait(form);
+
+                    Assert.False(File.Exists(Path.Combine(folder, "output-a.js")));
+                    AssertControlsEnabled(form);
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+                Directory.Delete(folder, true);
             }
         }
     }
