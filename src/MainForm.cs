@@ -106,9 +106,6 @@ namespace JavaScriptCompiler
         public MainForm()
         {
             InitializeComponent();
-            // The worker thread updates the progress bar and controls directly, so the
-            // cross-thread check is turned off here.
-            CheckForIllegalCrossThreadCalls = false;
         }
 
         private void btn_clear_Click(object sender, EventArgs e)
@@ -175,12 +172,18 @@ namespace JavaScriptCompiler
 
         private void startCompile()
         {
-            setControlsState(false);
-            string[] checkedItems = getCheckFiles();
-            probar.Value = 0;
-            // Maximum equals the checked count so each finished file advances the bar by one; with
-            // nothing checked the loop never runs.
-            probar.Maximum = checkedItems.Length;
+            string[] checkedItems = null;
+            // The controls belong to the form's thread, so this worker thread reads and changes them
+            // through Invoke.
+            Invoke(new MethodInvoker(() =>
+            {
+                setControlsState(false);
+                checkedItems = getCheckFiles();
+                probar.Value = 0;
+                // Maximum equals the checked count so each finished file advances the bar by one;
+                // with nothing checked the loop never runs.
+                probar.Maximum = checkedItems.Length;
+            }));
             Process proccss = new Process();
             ProcessStartInfo stki = new ProcessStartInfo();
             stki.FileName = "java";
@@ -205,10 +208,19 @@ namespace JavaScriptCompiler
                     // Start reuses the same Process with the updated shared StartInfo; each file
                     // waits for java to exit before the next starts, so runs never overlap.
                     proccss.Start();
+                    // java's warnings and output are read to their end while it runs, so a full pipe
+                    // never blocks it.
+                    proccss.StandardError.ReadToEndAsync();
+                    proccss.StandardOutput.ReadToEnd();
                     proccss.WaitForExit();
                     proccss.Close();
-                    probar.Value += 1;
+                    Invoke(new MethodInvoker(() => probar.Value += 1));
                 }
+            }
+            catch (System.ComponentModel.Win32Exception ex)
+            {
+                // java could not be started, e.g. it is not on the path: the user is told why.
+                Invoke(new MethodInvoker(() => MessageBox.Show(this, ex.Message, Text)));
             }
             catch (Exception)
             {
@@ -216,10 +228,20 @@ namespace JavaScriptCompiler
             finally
             {
                 // Controls are re-enabled whether the batch finished or stopped early on an
-                // exception.
-                setControlsState(true);
+                // exception, but not when closing the form aborted this thread: the form is gone.
+                if ((Thread.CurrentThread.ThreadState & System.Threading.ThreadState.AbortRequested) == 0)
+                    Invoke(new MethodInvoker(() => setControlsState(true)));
                 if (proccss != null)
                 {
+                    // Closing the form aborts this thread while java may still run; java is killed
+                    // with it. Kill throws when no java runs.
+                    try
+                    {
+                        proccss.Kill();
+                    }
+                    catch (InvalidOperationException)
+                    {
+                    }
                     proccss.Close();
                     proccss.Dispose();
                 }

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -39,7 +41,12 @@ namespace JavaScriptCompiler.Tests
         private static void ClickCompileAndWait(MainForm form)
         {
             GetField<Button>(form, "btn_compiler").PerformClick();
-            GetField<Thread>(form, "handleThrad").Join();
+            // The batch changes the controls through the form's thread, so that thread handles its
+            // messages while it waits; a batch that has not ended after a minute fails.
+            Thread handleThrad = GetField<Thread>(form, "handleThrad");
+            for (int i = 0; i < 6000 && !handleThrad.Join(10); i++)
+                Application.DoEvents();
+            Assert.False(handleThrad.IsAlive);
         }
 
         private static void AssertControlsEnabled(MainForm form)
@@ -83,7 +90,12 @@ namespace JavaScriptCompiler.Tests
                     CheckedListBox files = GetField<CheckedListBox>(form, "chklist_files");
                     files.Items.Add(WriteSource(folder, "a.js"), true);
                     files.Items.Add(WriteSource(folder, "b.js"), false);
-                    files.Items.Add(WriteSource(folder, "c.js"), true);
+                    // c.js makes java print over 100 KB of warnings, more than a pipe holds.
+                    string warned = WriteSource(folder, "c.js");
+                    File.AppendAllText(warned, string.Concat(Enumerable.Repeat("add == 1;\n", 1000)));
+                    files.Items.Add(warned, true);
+                    List<Thread> changedOn = new List<Thread>();
+                    GetField<Button>(form, "btn_open").EnabledChanged += delegate { changedOn.Add(Thread.CurrentThread); };
 
                     ClickCompileAndWait(form);
 
@@ -97,6 +109,8 @@ namespace JavaScriptCompiler.Tests
                     Assert.False(File.Exists(Path.Combine(folder, "output-b.js")));
                     Assert.Equal(2, GetField<ProgressBar>(form, "probar").Value);
                     AssertControlsEnabled(form);
+                    // Disabled and enabled again, both on the form's own thread.
+                    Assert.Equal(new[] { Thread.CurrentThread, Thread.CurrentThread }, changedOn);
                 }
             }
             finally
@@ -119,9 +133,23 @@ namespace JavaScriptCompiler.Tests
                     form.Show();
                     GetField<CheckedListBox>(form, "chklist_files").Items.Add(WriteSource(folder, "a.js"), true);
                     Environment.SetEnvironmentVariable("PATH", emptyPath);
+                    // The error is shown in a message box over the form, closed here once seen.
+                    List<Form> shown = new List<Form>();
+                    System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 100 };
+                    closer.Tick += delegate
+                    {
+                        foreach (Form box in Application.OpenForms.Cast<Form>().Where(open => open != form).ToList())
+                        {
+                            shown.Add(box);
+                            box.Close();
+                        }
+                    };
+                    closer.Start();
 
                     ClickCompileAndWait(form);
+                    closer.Dispose();
 
+                    Assert.Single(shown);
                     Assert.False(File.Exists(Path.Combine(folder, "output-a.js")));
                     AssertControlsEnabled(form);
                 }
