@@ -180,8 +180,8 @@ namespace JavaScriptCompiler
                 setControlsState(false);
                 checkedItems = getCheckFiles();
                 probar.Value = 0;
-                // Maximum equals the checked count so each finished file advances the bar by one;
-                // with nothing checked the loop never runs.
+                // Maximum equals the checked count so each finished file advances the bar by one; with
+                // nothing checked the loop never runs.
                 probar.Maximum = checkedItems.Length;
             }));
             Process proccss = new Process();
@@ -228,7 +228,8 @@ namespace JavaScriptCompiler
             finally
             {
                 // Controls are re-enabled whether the batch finished or stopped early on an
-                // exception, but not when closing the form aborted this thread: the form is gone.
+                // exception.
+                // They are left alone when closing the form aborted this thread: the form is gone.
                 if ((Thread.CurrentThread.ThreadState & System.Threading.ThreadState.AbortRequested) == 0)
                     Invoke(new MethodInvoker(() => setControlsState(true)));
                 if (proccss != null)
