@@ -184,7 +184,7 @@ namespace JavaScriptCompiler
                 // nothing checked the loop never runs.
                 probar.Maximum = checkedItems.Length;
             }));
-            Process proccss = new Process();
+            Process process = new Process();
             ProcessStartInfo stki = new ProcessStartInfo();
             stki.FileName = "java";
             stki.WindowStyle = ProcessWindowStyle.Hidden;
@@ -193,7 +193,7 @@ namespace JavaScriptCompiler
             stki.RedirectStandardOutput = true;
             stki.RedirectStandardError = true;
             stki.CreateNoWindow = true;
-            proccss.StartInfo = stki;
+            process.StartInfo = stki;
             try
             {
                 foreach (string js in checkedItems)
@@ -207,13 +207,13 @@ namespace JavaScriptCompiler
                     stki.Arguments = line;
                     // Start reuses the same Process with the updated shared StartInfo; each file
                     // waits for java to exit before the next starts, so runs never overlap.
-                    proccss.Start();
+                    process.Start();
                     // java's warnings and output are read to their end while it runs, so a full pipe
                     // never blocks it.
-                    proccss.StandardError.ReadToEndAsync();
-                    proccss.StandardOutput.ReadToEnd();
-                    proccss.WaitForExit();
-                    proccss.Close();
+                    process.StandardError.ReadToEndAsync();
+                    process.StandardOutput.ReadToEnd();
+                    process.WaitForExit();
+                    process.Close();
                     Invoke(new MethodInvoker(() => probar.Value += 1));
                 }
             }
@@ -232,19 +232,19 @@ namespace JavaScriptCompiler
                 // They are left alone when closing the form aborted this thread: the form is gone.
                 if ((Thread.CurrentThread.ThreadState & System.Threading.ThreadState.AbortRequested) == 0)
                     Invoke(new MethodInvoker(() => setControlsState(true)));
-                if (proccss != null)
+                if (process != null)
                 {
                     // Closing the form aborts this thread while java may still run; java is killed
                     // with it. Kill throws when no java runs.
                     try
                     {
-                        proccss.Kill();
+                        process.Kill();
                     }
                     catch (InvalidOperationException)
                     {
                     }
-                    proccss.Close();
-                    proccss.Dispose();
+                    process.Close();
+                    process.Dispose();
                 }
                 if (handleThrad != null)
                     handleThrad.Abort();
