@@ -201,10 +201,9 @@ namespace JavaScriptCompiler
                     // Each argument is wrapped in double quotes so paths with spaces survive. The
                     // output path inserts "output-" after the last directory separator, e.g.
                     // C:\js\a.js becomes C:\js\output-a.js and /js/a.js becomes /js/output-a.js.
-                    string line = string.Format("-jar {3}{0}compiler.jar{3} --js {3}{1}{3} --js_output_file {3}{2}{3}",
+                    stki.Arguments = string.Format("-jar {3}{0}compiler.jar{3} --js {3}{1}{3} --js_output_file {3}{2}{3}",
                     System.AppDomain.CurrentDomain.BaseDirectory,
                     js, js.Insert(js.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1, "output-"), '"');
-                    stki.Arguments = line;
                     // Start reuses the same Process with the updated shared StartInfo; each file
                     // waits for java to exit before the next starts, so runs never overlap.
                     process.Start();
